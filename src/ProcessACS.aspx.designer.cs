@@ -1,0 +1,7 @@
+namespace SolsaRa
+{
+    public partial class ProcessACS
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

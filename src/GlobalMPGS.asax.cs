@@ -18,6 +18,19 @@ namespace SolsaRa
             // Try to ensure payment log folder exists
             EnsurePaymentLogFolder();
 
+            // Mono lacks ScriptResourceDefinition: its JIT fails at the call, which is held here
+            try
+            {
+                RegisterScriptMappings();
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteLog("Application_Start: script mappings not registered: " + ex.Message);
+            }
+        }
+
+        private static void RegisterScriptMappings()
+        {
             // Register JQuery Service
             ScriptResourceDefinition myScriptResDef = new ScriptResourceDefinition
             {
@@ -135,15 +148,7 @@ namespace SolsaRa
                 // 1) Try updating Response.Cookies (preferred API)
                 try
                 {
-                    int count = ctx.Response.Cookies.Count;
-                    for (int i = 0; i < count; i++)
-                    {
-                        var c = ctx.Response.Cookies[i];
-                        if (c == null) continue;
-                        // Force flags that matter for cross-site cookies
-                        c.Secure = true;
-                        c.SameSite = System.Web.SameSiteMode.None;
-                    }
+                    SetCrossSiteCookieFlags(ctx.Response);
                 }
                 catch { }
 
@@ -168,6 +173,20 @@ namespace SolsaRa
                 catch { }
             }
             catch { }
+        }
+
+        // Mono lacks SameSiteMode: its JIT fails at the call into this method, inside the try above
+        private static void SetCrossSiteCookieFlags(HttpResponse response)
+        {
+            int count = response.Cookies.Count;
+            for (int i = 0; i < count; i++)
+            {
+                var c = response.Cookies[i];
+                if (c == null) continue;
+                // Force flags that matter for cross-site cookies
+                c.Secure = true;
+                c.SameSite = System.Web.SameSiteMode.None;
+            }
         }
 
         private static string FixSameSiteCookie(string cookie)

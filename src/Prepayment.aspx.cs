@@ -7,7 +7,6 @@ using System.Web;
 
 using System.Web.SessionState;
 using System.Security.Cryptography;
-using VELVEVEL.Utilities;
 using SolsaRa.DTO_s;
 using SolsaRa.ConsumeWebAPI;
 

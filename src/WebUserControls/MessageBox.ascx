@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="SolsaRa.WebUserControls.MessageBox" %>
+<asp:Literal ID="ltMessage" runat="server" EnableViewState="false" />

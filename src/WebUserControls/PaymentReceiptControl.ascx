@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="SolsaRa.PaymentReceiptControl" %>
+<asp:Literal ID="ltReceipt" runat="server" />

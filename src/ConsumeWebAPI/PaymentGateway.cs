@@ -67,7 +67,8 @@ namespace SolsaRa.ConsumeWebAPI
                 client.Encoding = Encoding.UTF8;
                 client.Headers[HttpRequestHeader.ContentType] = "application/json; charset=utf-8";
                 string reply = client.UploadString(ConfigurationManager.AppSettings["PaymentWebAPIUrl"] + "api/Payment/" + action, JsonConvert.SerializeObject(body));
-                return new JavaScriptSerializer().Deserialize<T>(reply);
+                // Mono's JavaScriptSerializer refuses a bare null, the reply for no contact
+                return reply == "null" ? default(T) : new JavaScriptSerializer().Deserialize<T>(reply);
             }
         }
     }

@@ -19,6 +19,8 @@ trap 'exit 143' TERM
 
 python3 stubs/backoffice.py src/web.config "$run/backoffice.db" &
 pids+=($!)
+python3 stubs/gateway.py src/web.config &
+pids+=($!)
 python3 stubs/sqlserver.py src/web.config "$run/backoffice.db" &
 pids+=($!)
 fastcgi-mono-server4 /applications=/:"$root/src/" /socket=tcp:127.0.0.1:$((port + 1)) >"$run/fastcgi.log" 2>&1 &

@@ -17,15 +17,19 @@
         </div>
         <div id="dvNewCard" runat="server">
             <asp:Label ID="Label2" runat="server" Text="Card number" />
-            <input type="text" id="card-number" readonly="readonly" />
+            <input type="text" id="card-number" />
             <asp:Label ID="lblExpiry" runat="server" Text="Expiry (MM / YY)" />
-            <input type="text" id="expiry-month" readonly="readonly" />
-            <input type="text" id="expiry-year" readonly="readonly" />
+            <input type="text" id="expiry-month" />
+            <input type="text" id="expiry-year" />
             <asp:Label ID="lblCVC" runat="server" Text="Security code" />
-            <input type="text" id="security-code" readonly="readonly" />
+            <input type="text" id="security-code" />
         </div>
         <div id="dvPayButton" runat="server">
-            <asp:Button ID="btnPayNow" runat="server" Text="Pay" UseSubmitBehavior="false" OnClientClick="return false;" />
+            <asp:Button ID="btnPayNow" runat="server" Text="Pay" UseSubmitBehavior="false" OnClientClick="return pay();" />
         </div>
     </div>
+    <div id="payMessage" class="alert alert-danger" style="display:none"></div>
+    <% var merchant = new SolsaRa.Merchant(); %>
+    <script type="text/javascript" src="<%= merchant.GatewayHost %>/form/version/<%= merchant.Version %>/merchant/<%= merchant.MerchantId %>/session.js"></script>
+    <script type="text/javascript" src="<%= ResolveUrl("~/js/Payment.js") %>"></script>
 </asp:Content>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="SolsaRa.Check3DS2" %>

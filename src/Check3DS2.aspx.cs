@@ -49,9 +49,9 @@ namespace SolsaRa
                 nvc.Add("order.amount", dt.Rows[0]["Amount"].ToString());
                 nvc.Add("order.currency", Currency);
                 nvc.Add("authentication.redirectResponseUrl", new Uri(Request.Url, "ProcessACS.aspx").ToString());
-                nvc.Add("device.browser", Request.UserAgent);
+                nvc.Add("device.browser", Request.UserAgent ?? string.Empty);
                 nvc.Add("device.ipAddress", SystemSettingsInfo.GetIpAddress(Request));
-                nvc.Add("device.browserDetails.acceptHeaders", Request.Headers["Accept"]);
+                nvc.Add("device.browserDetails.acceptHeaders", Request.Headers["Accept"] ?? string.Empty);
                 // the browser's own details came with the card form's post to Check3DS
                 NameValueCollection formData = (NameValueCollection)Session["__formData__"];
                 foreach (string key in formData)

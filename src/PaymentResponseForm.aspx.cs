@@ -31,7 +31,8 @@ namespace SolsaRa
             base.OnInit(e);
             Logger.WriteLog("\n\n -------------- Begins Payment Response Processing --------------");
 
-            if (!IsPostBack && Session["PageRefresh"] == null)
+            // an error caught on the way here blocks a refresh, yet its message is still to be shown
+            if (!IsPostBack && (Session["PageRefresh"] == null || Session["SystemErrorMessage"] != null))
             {
                 BindResponse();
             }

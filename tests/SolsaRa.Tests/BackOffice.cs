@@ -1,8 +1,6 @@
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Xml.Linq;
-using System.Xml.XPath;
 
 namespace SolsaRa.Tests
 {
@@ -14,8 +12,7 @@ namespace SolsaRa.Tests
 
         public static string Call(string call, string json)
         {
-            string baseUrl = XDocument.Load(Path.Combine(SiteFixture.Root, "src", "web.config"))
-                .XPathSelectElement("configuration/appSettings/add[@key='PaymentWebAPIUrl']").Attribute("value").Value;
+            string baseUrl = SiteFixture.Setting("PaymentWebAPIUrl");
             using (WebClient client = new WebClient())
             {
                 client.Headers[HttpRequestHeader.ContentType] = "application/json";

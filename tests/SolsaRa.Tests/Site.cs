@@ -5,6 +5,8 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
+using System.Xml.XPath;
 using Xunit;
 
 namespace SolsaRa.Tests
@@ -43,6 +45,12 @@ namespace SolsaRa.Tests
             return dir;
         }
 
+        public static string Setting(string key)
+        {
+            return XDocument.Load(Path.Combine(Root, "src", "web.config"))
+                .XPathSelectElement("configuration/appSettings/add[@key='" + key + "']").Attribute("value").Value;
+        }
+
         public static string PaymentLog()
         {
             return File.ReadAllText(Path.Combine(Root, "src", "App_Data", "PaymentLogs", "PaymentLog_" + DateTime.Now.ToString("yyyyMMdd") + ".txt"));
@@ -66,12 +74,18 @@ namespace SolsaRa.Tests
 
         public Reply Get(string path)
         {
-            return Send(new HttpRequestMessage(HttpMethod.Get, SiteFixture.BaseUrl + path));
+            return Send(new HttpRequestMessage(HttpMethod.Get, Address(path)));
         }
 
         public Reply Post(string path, string body, string contentType)
         {
-            return Send(new HttpRequestMessage(HttpMethod.Post, SiteFixture.BaseUrl + path) { Content = new StringContent(body, Encoding.UTF8, contentType) });
+            return Send(new HttpRequestMessage(HttpMethod.Post, Address(path)) { Content = new StringContent(body, Encoding.UTF8, contentType) });
+        }
+
+        /// <summary>A path of the site, or a whole address elsewhere, such as the gateway's.</summary>
+        private static string Address(string path)
+        {
+            return path.StartsWith("http") ? path : SiteFixture.BaseUrl + path;
         }
 
         private Reply Send(HttpRequestMessage request)

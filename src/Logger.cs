@@ -16,7 +16,7 @@ namespace SolsaRa
         private const string ContextKey = "__TxnLogContext__";
         private static readonly object fileLock = new object();
 
-        public static string LogFolder
+        private static string LogFolder
         {
             get
             {

@@ -58,24 +58,9 @@ def read_value(data, pos):
     """Reads one RPC parameter's type info and value; returns (value, new position)."""
     kind = data[pos]
     pos += 1
-    if kind in (0xE7, 0xEF):  # NVARCHAR, NCHAR
-        maxlen = struct.unpack_from("<H", data, pos)[0]
-        pos += 2 + 5
-        if maxlen == 0xFFFF:  # PLP chunks
-            total = struct.unpack_from("<Q", data, pos)[0]
-            pos += 8
-            if total == 0xFFFFFFFFFFFFFFFF:
-                return None, pos
-            chunks = b""
-            while True:
-                size = struct.unpack_from("<I", data, pos)[0]
-                pos += 4
-                if size == 0:
-                    return chunks.decode("utf-16-le"), pos
-                chunks += data[pos:pos + size]
-                pos += size
-        size = struct.unpack_from("<H", data, pos)[0]
-        pos += 2
+    if kind in (0xE7, 0xEF):  # NVARCHAR, NCHAR: max length, collation, length, UTF-16 text
+        size = struct.unpack_from("<H", data, pos + 7)[0]
+        pos += 9
         if size == 0xFFFF:
             return None, pos
         return data[pos:pos + size].decode("utf-16-le"), pos + size
@@ -85,9 +70,8 @@ def read_value(data, pos):
     pos += 2 + size
     if size == 0:
         return None, pos
-    if kind == 0x6F:  # DATETIMN
-        days, ticks = struct.unpack("<iI", raw) if size == 8 else struct.unpack("<HH", raw)
-        ticks = ticks * 300 * 60 if size == 4 else ticks
+    if kind == 0x6F:  # DATETIMN: days since 1900-01-01 and 1/300 s since midnight
+        days, ticks = struct.unpack("<iI", raw)
         moment = datetime.datetime(1900, 1, 1) + datetime.timedelta(days=days, milliseconds=round(ticks * 10 / 3))
         return moment.strftime("%Y-%m-%d %H:%M:%S.%f")[:23], pos
     if kind == 0x6D:  # FLTN

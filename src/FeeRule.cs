@@ -6,6 +6,7 @@
  */
 using System;
 using System.Configuration;
+using System.Globalization;
 
 namespace SolsaRa
 {
@@ -65,7 +66,7 @@ namespace SolsaRa
             {
                 string s = ConfigurationManager.AppSettings["FeeDivisor"];
                 double value;
-                return double.TryParse(s, out value) ? value : 0.9825;
+                return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0.9825;
             }
         }
 

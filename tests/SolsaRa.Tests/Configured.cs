@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace SolsaRa.Tests
@@ -15,10 +16,11 @@ namespace SolsaRa.Tests
             return (Configured)domain.CreateInstanceAndUnwrap(typeof(Configured).Assembly.FullName, typeof(Configured).FullName);
         }
 
-        public string Decide(double amount)
+        public string Decide(double amount, string culture = "")
         {
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
             FeeDecision decision = FeeRule.Decide(amount);
-            return decision.FeeApplied + " " + decision.ChargedAmount.ToString("F3");
+            return decision.FeeApplied + " " + decision.ChargedAmount.ToString("F3", CultureInfo.InvariantCulture);
         }
 
         public decimal YearToDate()

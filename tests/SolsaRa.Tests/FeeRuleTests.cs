@@ -15,6 +15,13 @@ namespace SolsaRa.Tests
         }
 
         [Fact]
+        public void DivisorWrittenWithADotHoldsUnderACommaCulture()
+        {
+            Configured rule = Configured.With(NoDatabase + "<add key='FeeRuleEnabled' value='true' /></appSettings>");
+            Assert.Equal("True 101.781", rule.Decide(100, "de-DE"));
+        }
+
+        [Fact]
         public void RuleOffChargesTheEnteredAmount()
         {
             Configured rule = Configured.With(NoDatabase + "<add key='FeeRuleEnabled' value='false' /></appSettings>");

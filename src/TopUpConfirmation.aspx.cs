@@ -16,7 +16,7 @@ namespace SolsaRa
     {
         #region "web methods"
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string InsertPrepayment(string session, string contactID, string invoiceNo, string topupAmount)
         {
             bool isSuccess = false;
@@ -149,7 +149,7 @@ namespace SolsaRa
             if (epocDate.IndexOf(".") >= 0)
                 epocDate = epocDate.Substring(0, epocDate.IndexOf("."));
 
-            Random randomObj = new Random();
+            Random randomObj = new Random(Guid.NewGuid().GetHashCode());
             string generatedRandomId = (epocDate + randomObj.Next(100, 999).ToString()).Trim();
             Logger.WriteLog("\nMethod : SetRandomNumber --> Generated order ID = " + generatedRandomId);
 

@@ -67,7 +67,7 @@ namespace SolsaRa.Modules.AccountManagment
             }
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static string InsertPrepayment(string session, string contactID, string invoiceNo, string topupAmount)
         {
             bool Flag = false;
@@ -217,7 +217,7 @@ namespace SolsaRa.Modules.AccountManagment
             string num1 = timeDiff.TotalSeconds.ToString();
             if (num1.IndexOf('.') >= 0) num1 = num1.Substring(0, num1.IndexOf('.'));
 
-            Random random = new Random();
+            Random random = new Random(Guid.NewGuid().GetHashCode());
             string strValue = (num1 + random.Next(100, 999).ToString()).Trim();
 
             Logger.WriteLog("\nMethod : SetRandomNumber --> Generated order ID = " + strValue);

@@ -47,7 +47,7 @@ namespace SolsaRa
 
             // Accepts the server certificate only when no SslPolicyErrors flag is set, that is,
             // when chain, name and availability checks all passed.
-            ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) =>
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
             {
                 return sslPolicyErrors == SslPolicyErrors.None;
             };
@@ -125,13 +125,15 @@ namespace SolsaRa
                         response = reader.ReadToEnd();
                     }
                 }
-                catch (WebException wex)
+                catch (WebException wex) when (wex.Response != null)
                 {
                     Logger.WriteLog("Method : SendTransaction --> Web Exception Details: " + wex?.ToString());
                     // GetResponse raises WebException for HTTP error statuses too; its Response
                     // carries the server's error body, which is read here for the log.
-                    var stream = new StreamReader(wex.Response.GetResponseStream(), Encoding.GetEncoding("iso-8859-1"));
-                    response = stream.ReadToEnd();
+                    using (var stream = new StreamReader(wex.Response.GetResponseStream(), Encoding.GetEncoding("iso-8859-1")))
+                    {
+                        response = stream.ReadToEnd();
+                    }
                     Logger.WriteLog("Method : SendTransaction --> Web Exception Body: " + response);
                     // Rethrowing here passes the exception to the outer catch. An HTTP error is
                     // therefore logged twice: once with its body, and once with address, headers
@@ -164,7 +166,7 @@ namespace SolsaRa
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-            ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) =>
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
             {
                 return sslPolicyErrors == SslPolicyErrors.None;
             };
@@ -223,11 +225,13 @@ namespace SolsaRa
                         response = reader.ReadToEnd();
                     }
                 }
-                catch (WebException wex)
+                catch (WebException wex) when (wex.Response != null)
                 {
                     Logger.WriteLog("Method : SendAuthenticationPayerTransaction --> Web Exception Details: " + wex?.ToString());
-                    var stream = new StreamReader(wex.Response.GetResponseStream(), Encoding.GetEncoding("iso-8859-1"));
-                    response = stream.ReadToEnd();
+                    using (var stream = new StreamReader(wex.Response.GetResponseStream(), Encoding.GetEncoding("iso-8859-1")))
+                    {
+                        response = stream.ReadToEnd();
+                    }
                     Logger.WriteLog("Method : SendAuthenticationPayerTransaction --> Web Exception Body: " + response);
                     return response;
                 }
@@ -254,7 +258,7 @@ namespace SolsaRa
 
             // Unlike the send methods, this leaves SecurityProtocol and the global
             // Expect100Continue as earlier calls in the process set them.
-            ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) =>
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
             {
                 return sslPolicyErrors == SslPolicyErrors.None;
             };
@@ -294,10 +298,12 @@ namespace SolsaRa
                         response = reader.ReadToEnd();
                     }
                 }
-                catch (WebException wex)
+                catch (WebException wex) when (wex.Response != null)
                 {
-                    var stream = new StreamReader(wex.Response.GetResponseStream(), Encoding.GetEncoding("iso-8859-1"));
-                    response = stream.ReadToEnd();
+                    using (var stream = new StreamReader(wex.Response.GetResponseStream(), Encoding.GetEncoding("iso-8859-1")))
+                    {
+                        response = stream.ReadToEnd();
+                    }
                     Logger.WriteLog("Method : GetTransaction --> Web Exception Details: " + wex?.ToString());
                     Logger.WriteLog("Method : GetTransaction --> Web Exception Body: " + response);
                 }

@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SolsaRa.Tests
@@ -76,5 +79,32 @@ namespace SolsaRa.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
             Assert.Contains("\"explanation\": \"Invalid credentials.\"", connection.SendAuthenticationPayerTransaction("{\"apiOperation\":\"AUTHENTICATE_PAYER\"}"));
         }
+
+        [Fact]
+        public void ConnectionPassesOnAClosedConnectionAndKeepsOneCertificateCheck()
+        {
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            Task.Run(() =>
+            {
+                // three requests, each read whole, then the connection closes with no reply
+                for (int i = 0; i < 3; i++)
+                    using (TcpClient client = silent.AcceptTcpClient())
+                    {
+                        StreamReader request = new StreamReader(client.GetStream());
+                        int length = 0;
+                        for (string line = request.ReadLine(); line != ""; line = request.ReadLine())
+                            if (line.StartsWith("Content-Length:")) length = int.Parse(line.Substring(15));
+                        request.ReadBlock(new char[length], 0, length);
+                    }
+            });
+            Connection connection = new Connection(new Merchant { GatewayUrl = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/api" });
+            WebException closed = Assert.Throws<WebException>(() => connection.SendTransaction("{}"));
+            Assert.Throws<WebException>(() => connection.SendAuthenticationPayerTransaction("{}"));
+            Assert.StartsWith(closed.Message, connection.GetTransaction());
+            Assert.Single(ServicePointManager.ServerCertificateValidationCallback.GetInvocationList());
+            silent.Stop();
+        }
+
     }
 }

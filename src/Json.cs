@@ -67,7 +67,7 @@ namespace SolsaRa
                 }
                 else
                 {
-                    nvc.Add(path + entry.Key, entry.Value.ToString());
+                    nvc.Add(path + entry.Key, entry.Value?.ToString());
                 }
             }
             return nvc;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -106,5 +107,12 @@ namespace SolsaRa.Tests
             silent.Stop();
         }
 
+        [Fact]
+        public void GatewayReplyWithANullValueIsRead()
+        {
+            NameValueCollection reply = Json.BuildNVCFromJson("{\"result\":\"FAILURE\",\"order\":{\"id\":\"7\",\"description\":null}}");
+            Assert.Equal("7", reply["order.id"]);
+            Assert.Null(reply["order.description"]);
+        }
     }
 }

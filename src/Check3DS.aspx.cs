@@ -58,7 +58,7 @@ namespace SolsaRa
                         NameValueCollection formData = new NameValueCollection();
                         foreach (string key in Request.Form)
                         {
-                            formData.Add(key, HttpUtility.UrlDecode(Request.Form[key]));
+                            formData.Add(key, Request.Form[key]);
                         }
                         Session["__formData__"] = formData;
 

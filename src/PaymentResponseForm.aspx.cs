@@ -487,7 +487,7 @@ namespace SolsaRa
 
                     dr["Amount"] = payLogDTO.OrderAmount.ToString();
                     dr["CardType"] = payLogDTO.SofPCardBrand;
-                    dr["CardNumber"] = payLogDTO.SofPCardNumber.Substring(payLogDTO.SofPCardNumber.Length - 4).PadLeft(payLogDTO.SofPCardNumber.Length, '*');
+                    dr["CardNumber"] = payLogDTO.SofPCardNumber?.Substring(payLogDTO.SofPCardNumber.Length - 4).PadLeft(payLogDTO.SofPCardNumber.Length, '*');
                     dr["CardValidity"] = cardValid;
                     dr["AuthCode"] = payLogDTO.TransactionAuthorizationCode;
 

@@ -206,7 +206,7 @@ namespace SolsaRa
                     HttpContext.Current.Response.Redirect("~\\Modules\\AccountManagment\\PaymentResponse.aspx", false);
 
                 }
-                status = true;
+                status = isSuccess;
                 Logger.WriteLog("-------------- (Step 3)Ends Update Prepayment authorize and Payment results --------------");
             }
             catch (Exception ex)

@@ -46,8 +46,7 @@ namespace SolsaRa
                     {
                         Logger.WriteLog("\nMethod : Render ---> Build 3DS Check Request");
                         var ctx = System.Web.HttpContext.Current;
-                        string ipAddress = string.Empty;
-                        ipAddress = SystemSettingsInfo.GetIpAddress(Request);
+                        string ipAddress = SystemSettingsInfo.GetIpAddress(Request);
                         Logger.WriteLog("\nMethod : Render --->ipAddress-->" + ipAddress);
                         if (ipAddress.Length <= 7)
                         {
@@ -147,8 +146,7 @@ namespace SolsaRa
                 string responsedData = conn.SendTransaction(gatewayJsonRequest, HTTPMethods.PUT);
                 Logger.WriteLog("\nMethod : InitiateAuthentication ---> Request" + gatewayJsonRequest);
 
-                NameValueCollection gatewayResp = new NameValueCollection();
-                gatewayResp = Json.BuildNVCFromJson(responsedData);
+                NameValueCollection gatewayResp = Json.BuildNVCFromJson(responsedData);
                 Logger.WriteLog("\nMethod : InitiateAuthentication --> Response data:");
                 foreach (string key in gatewayResp)
                 {

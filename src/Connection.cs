@@ -76,10 +76,9 @@ namespace SolsaRa
 
             // The request always targets GatewayUrl itself; no path or query is added here.
             HttpWebRequest httpWebRequest = WebRequest.Create(_merchant.GatewayUrl) as HttpWebRequest;
-            System.Collections.Specialized.NameValueCollection message = new System.Collections.Specialized.NameValueCollection();
             // Parsing the data here means malformed JSON throws before any connection is opened
             // and outside the try block, so this method does not log it.
-            message = Json.BuildNVCFromJson(data);
+            Json.BuildNVCFromJson(data);
 
             // Any value other than POST, including GET, is sent as PUT.
             switch (httpMethod)
@@ -189,8 +188,7 @@ namespace SolsaRa
             }
 
             HttpWebRequest httpWebRequest = WebRequest.Create(_merchant.GatewayUrl) as HttpWebRequest;
-            System.Collections.Specialized.NameValueCollection message = new System.Collections.Specialized.NameValueCollection();
-            message = Json.BuildNVCFromJson(data);
+            Json.BuildNVCFromJson(data);
 
             switch (httpMethod)
             {

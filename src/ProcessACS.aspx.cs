@@ -36,7 +36,6 @@ namespace SolsaRa
                             DataTable dt = (DataTable)Session["PayDetails"];
 
                             string response = null;
-                            HttpContext context = HttpContext.Current;
 
                             NameValueCollection formValues = new NameValueCollection();
 
@@ -89,15 +88,13 @@ namespace SolsaRa
 
                             Logger.WriteLog("\nMethod : Page_Load (ProcessACS) ---> Process Transaction Response");
 
-                            NameValueCollection respValues = new NameValueCollection();
-                            respValues = Json.BuildNVCFromJson(response);           // gets a name value collection from the response JSON string
+                            NameValueCollection respValues = Json.BuildNVCFromJson(response);           // gets a name value collection from the response JSON string
                             Logger.WriteLog("\nMethod : Page_Load (ProcessACS)-->  Logging response values:");
                             foreach (string key in respValues)
                             {
                                 Logger.WriteLog("\n" + key + " = " + HttpUtility.UrlDecode(respValues[key]));
                             }
 
-                            Session["respValues"] = null;
                             Session["respValues"] = respValues;
                             Session["PAY"] = "PAY";
 
@@ -155,7 +152,7 @@ namespace SolsaRa
         #region "user interfaces: notifications and alerts"
         public void ShowError(string msg, int timeOut = 0)
         {
-            Master masterObj = (Master)this.Page.Master as Master;
+            Master masterObj = this.Page.Master as Master;
             if (masterObj != null)
                 masterObj.MessageBoxControl.ShowError(msg, timeOut);
 

@@ -130,7 +130,7 @@ namespace SolsaRa
 
         public void ShowError(string msg)
         {
-            Master masterObj = (Master)this.Page.Master as Master;
+            Master masterObj = this.Page.Master as Master;
             if (masterObj != null)
                 masterObj.MessageBoxControl.ShowError(msg);
         }

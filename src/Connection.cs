@@ -126,7 +126,7 @@ namespace SolsaRa
                 }
                 catch (WebException wex) when (wex.Response != null)
                 {
-                    Logger.WriteLog("Method : SendTransaction --> Web Exception Details: " + wex?.ToString());
+                    Logger.WriteLog("Method : SendTransaction --> Web Exception Details: " + wex);
                     // GetResponse raises WebException for HTTP error statuses too; its Response
                     // carries the server's error body, which is read here for the log.
                     using (var stream = new StreamReader(wex.Response.GetResponseStream(), Encoding.GetEncoding("iso-8859-1")))
@@ -147,7 +147,7 @@ namespace SolsaRa
                 // Headers go through LoggableHeaders, so the Authorization value stays out of the
                 // log; the submitted data is logged in full.
                 string errdetails = ex.Message + "\n\naddress:\n" + httpWebRequest.Address.ToString() + "\n\nheader:\n" + LoggableHeaders(httpWebRequest) + "data submitted:\n" + data;
-                Logger.WriteLog("Method : SendTransaction --> Exception Details: " + ex?.ToString());
+                Logger.WriteLog("Method : SendTransaction --> Exception Details: " + ex);
                 Logger.WriteLog("Method : SendTransaction --> Exception Additional Details: " + errdetails);
                 throw ex;
             }
@@ -225,7 +225,7 @@ namespace SolsaRa
                 }
                 catch (WebException wex) when (wex.Response != null)
                 {
-                    Logger.WriteLog("Method : SendAuthenticationPayerTransaction --> Web Exception Details: " + wex?.ToString());
+                    Logger.WriteLog("Method : SendAuthenticationPayerTransaction --> Web Exception Details: " + wex);
                     using (var stream = new StreamReader(wex.Response.GetResponseStream(), Encoding.GetEncoding("iso-8859-1")))
                     {
                         response = stream.ReadToEnd();
@@ -239,7 +239,7 @@ namespace SolsaRa
             catch (Exception ex)
             {
                 string errdetails = ex.Message + "\n\naddress:\n" + httpWebRequest.Address.ToString() + "\n\nheader:\n" + LoggableHeaders(httpWebRequest) + "data submitted:\n" + data;
-                Logger.WriteLog("Method : SendAuthenticationPayerTransaction --> Exception Details: " + ex?.ToString());
+                Logger.WriteLog("Method : SendAuthenticationPayerTransaction --> Exception Details: " + ex);
                 Logger.WriteLog("Method : SendAuthenticationPayerTransaction --> Exception Additional Details: " + errdetails);
                 throw ex;
             }
@@ -302,7 +302,7 @@ namespace SolsaRa
                     {
                         response = stream.ReadToEnd();
                     }
-                    Logger.WriteLog("Method : GetTransaction --> Web Exception Details: " + wex?.ToString());
+                    Logger.WriteLog("Method : GetTransaction --> Web Exception Details: " + wex);
                     Logger.WriteLog("Method : GetTransaction --> Web Exception Body: " + response);
                 }
 
@@ -313,7 +313,7 @@ namespace SolsaRa
                 // No data is included because a GET sends none; this text becomes the return
                 // value.
                 string errdetails = ex.Message + "\n\naddress:\n" + httpWebRequest.Address.ToString() + "\n\nheader:\n" + LoggableHeaders(httpWebRequest);
-                Logger.WriteLog("Method : GetTransaction --> Web Exception Details: " + ex?.ToString());
+                Logger.WriteLog("Method : GetTransaction --> Web Exception Details: " + ex);
                 Logger.WriteLog("Method : GetTransaction --> Web Exception Body: " + errdetails);
                 return errdetails;
             }

@@ -123,7 +123,7 @@ namespace SolsaRa
 
                 Logger.WriteLog("\n========== Unhandled Application_Error ==========");
                 Logger.WriteLog("URL: " + raw);
-                Logger.WriteLog("Exception: " + ex?.ToString());
+                Logger.WriteLog("Exception: " + ex);
                 Logger.WriteLog("=================================================");
             }
             catch

@@ -137,7 +137,7 @@ namespace SolsaRa
             catch (Exception ex)
             {
                 Session["PageRefresh"] = "NOTALLOWED";
-                Logger.WriteLog("Method : BindResponse --> Exception Details: " + ex?.ToString());
+                Logger.WriteLog("Method : BindResponse --> Exception Details: " + ex);
                 ShowError("Sorry, an error occurred while processing the operation", -1);
                 ClearSessions();
             }
@@ -182,7 +182,7 @@ namespace SolsaRa
             }
             catch (Exception ex)
             {
-                Logger.WriteLog("LogPaymentFailureDetails failed: " + ex?.ToString());
+                Logger.WriteLog("LogPaymentFailureDetails failed: " + ex);
             }
         }
 
@@ -420,12 +420,12 @@ namespace SolsaRa
             }
             catch (FaultException ex)
             {
-                Logger.WriteLog("Method : InserTransactionDetails --> Fault Exception Details: " + ex?.ToString());
+                Logger.WriteLog("Method : InserTransactionDetails --> Fault Exception Details: " + ex);
                 iResult = false;
             }
             catch (Exception ex)
             {
-                Logger.WriteLog("Method : InserTransactionDetails --> Exception Details: " + ex?.ToString());
+                Logger.WriteLog("Method : InserTransactionDetails --> Exception Details: " + ex);
                 iResult = false;
             }
 
@@ -497,7 +497,7 @@ namespace SolsaRa
             }
             catch (Exception ex)
             {
-                Logger.WriteLog("Method : SetPrint-->" + ex?.ToString());
+                Logger.WriteLog("Method : SetPrint-->" + ex);
             }
         }
         #endregion

@@ -97,12 +97,12 @@ namespace SolsaRa
             httpWebRequest.Headers.Add("Authorization", "Basic " + authInfo);
 
             byte[] encodedData = Encoding.UTF8.GetBytes(data);
-            // Despite its name, this array holds ISO-8859-1 bytes, matching the declared charset;
+            // This array holds ISO-8859-1 bytes, matching the declared charset;
             // characters outside that code page are replaced by the encoding's fallback character.
-            byte[] utf8EncodedData = Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding("iso-8859-1"), encodedData);
+            byte[] isoEncodedData = Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding("iso-8859-1"), encodedData);
             // ContentLength must equal the converted byte count written below, not the UTF-8
             // count; for "é" these are 1 and 2.
-            httpWebRequest.ContentLength = utf8EncodedData.Length;
+            httpWebRequest.ContentLength = isoEncodedData.Length;
             // This per-host setting overrides the global true set above, so the body goes out
             // without waiting for a 100 Continue reply.
             httpWebRequest.ServicePoint.Expect100Continue = false;
@@ -112,7 +112,7 @@ namespace SolsaRa
                 // The body must be written and its stream closed before GetResponse is called.
                 using (Stream dataStream = httpWebRequest.GetRequestStream())
                 {
-                    dataStream.Write(utf8EncodedData, 0, utf8EncodedData.Length);
+                    dataStream.Write(isoEncodedData, 0, isoEncodedData.Length);
                 }
 
                 try
@@ -204,15 +204,15 @@ namespace SolsaRa
             httpWebRequest.Headers.Add("Authorization", "Basic " + authInfo);
 
             byte[] encodedData = Encoding.UTF8.GetBytes(data);
-            byte[] utf8EncodedData = Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding("iso-8859-1"), encodedData);
-            httpWebRequest.ContentLength = utf8EncodedData.Length;
+            byte[] isoEncodedData = Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding("iso-8859-1"), encodedData);
+            httpWebRequest.ContentLength = isoEncodedData.Length;
             httpWebRequest.ServicePoint.Expect100Continue = false;
 
             try
             {
                 using (Stream dataStream = httpWebRequest.GetRequestStream())
                 {
-                    dataStream.Write(utf8EncodedData, 0, utf8EncodedData.Length);
+                    dataStream.Write(isoEncodedData, 0, isoEncodedData.Length);
                 }
 
                 try

@@ -276,12 +276,12 @@ namespace SolsaRa
 
         private bool InserTransactionDetails(NameValueCollection objResponse)
         {
-            bool iResult = false;
+            bool isSuccess = false;
 
             if (Session["PAY"] == null)
             {
-                iResult = true;
-                return iResult;
+                isSuccess = true;
+                return isSuccess;
             }
             try
             {
@@ -405,7 +405,7 @@ namespace SolsaRa
 
                     Logger.WriteLog("Gateway response encrypted token --> " + (payLogDTO.Token != null ? "(received)" : "(none)"));
 
-                    iResult = ConsumeWebAPI.PaymentGateway.AddPayment2(payLogDTO);
+                    isSuccess = ConsumeWebAPI.PaymentGateway.AddPayment2(payLogDTO);
 
                     // Update the CRM invoice status for successful payments
                     if (payLogDTO.Result != null && payLogDTO.Result.ToUpper() == "SUCCESS")
@@ -413,7 +413,7 @@ namespace SolsaRa
                         SolsaRa.ConsumeWebAPI.PaymentGateway.UpdateCrmInvoiceStatus(payLogDTO.InvoiceNo, payLogDTO.TransactionId, 2, 100001);
                     }
 
-                    Logger.WriteLog("Method : InserTransactionDetails --> Inserted Payment Response details to the database. DB Response = " + iResult.ToString());
+                    Logger.WriteLog("Method : InserTransactionDetails --> Inserted Payment Response details to the database. DB Response = " + isSuccess.ToString());
                 }
                 else
                     Logger.WriteLog("Method : InserTransactionDetails --> Cyber source response value is null or Namevalue collection is empty");
@@ -421,15 +421,15 @@ namespace SolsaRa
             catch (FaultException ex)
             {
                 Logger.WriteLog("Method : InserTransactionDetails --> Fault Exception Details: " + ex);
-                iResult = false;
+                isSuccess = false;
             }
             catch (Exception ex)
             {
                 Logger.WriteLog("Method : InserTransactionDetails --> Exception Details: " + ex);
-                iResult = false;
+                isSuccess = false;
             }
 
-            return iResult;
+            return isSuccess;
         }
 
         /// <summary>
@@ -474,14 +474,14 @@ namespace SolsaRa
                     dr["OrderNumber"] = payLogDTO.OrderId;
                     if (Session["PayDetails"] != null)
                     {
-                        DataTable dt1 = (DataTable)Session["PayDetails"];
-                        dr["Email"] = dt1.Rows[0]["Email"].ToString();
-                        dr["CustomerNumber"] = dt1.Rows[0]["CustomerReference"].ToString();
-                        dr["FirstName"] = dt1.Rows[0]["RequestorName"].ToString();
-                        dr["InvoiceNo"] = dt1.Rows[0]["InvoiceNo"].ToString();
-                        dr["DeclarationNumber"] = dt1.Rows[0]["DeclarationNumber"].ToString();
-                        dr["Importer"] = dt1.Rows[0]["Importer"].ToString();
-                        dr["WaybillNo"] = dt1.Rows[0]["WaybillNo"].ToString();
+                        DataTable dtPayDetails = (DataTable)Session["PayDetails"];
+                        dr["Email"] = dtPayDetails.Rows[0]["Email"].ToString();
+                        dr["CustomerNumber"] = dtPayDetails.Rows[0]["CustomerReference"].ToString();
+                        dr["FirstName"] = dtPayDetails.Rows[0]["RequestorName"].ToString();
+                        dr["InvoiceNo"] = dtPayDetails.Rows[0]["InvoiceNo"].ToString();
+                        dr["DeclarationNumber"] = dtPayDetails.Rows[0]["DeclarationNumber"].ToString();
+                        dr["Importer"] = dtPayDetails.Rows[0]["Importer"].ToString();
+                        dr["WaybillNo"] = dtPayDetails.Rows[0]["WaybillNo"].ToString();
                     }
 
                     dr["Amount"] = payLogDTO.OrderAmount.ToString();

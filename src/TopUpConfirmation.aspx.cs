@@ -79,7 +79,7 @@ namespace SolsaRa
 
                 DataRow dr = dt.NewRow();
 
-                string numbersOnlyInvoceNo = HttpUtility.UrlDecode(invoiceNo).Trim();
+                string decodedInvoiceNo = HttpUtility.UrlDecode(invoiceNo).Trim();
 
                 dr["Email"] = String.IsNullOrEmpty(contact.Contact_Email)
                                                 ? "Not@Specified"
@@ -88,14 +88,14 @@ namespace SolsaRa
                 dr["reference_number"] = SetRandomNumber();
                 dr["transaction_uuid"] = Guid.NewGuid().ToString();
                 dr["CustomerID"] = contactID;
-                dr["InvoiceNo"] = numbersOnlyInvoceNo;
+                dr["InvoiceNo"] = decodedInvoiceNo;
                 dr["RequestorName"] = String.IsNullOrEmpty(contact.Contact_FirstName) ? "-NA-" : contact.Contact_FirstName;
                 dr["CustomerReference"] = String.IsNullOrEmpty(contact.Account_No) ? "-NA-" : contact.Account_No;
 
-                if (!String.IsNullOrEmpty(numbersOnlyInvoceNo))
+                if (!String.IsNullOrEmpty(decodedInvoiceNo))
                 {
                     ConsumeWebAPI.ContactDTO inv = new ConsumeWebAPI.ContactDTO();
-                    inv.ServiceRequestID = numbersOnlyInvoceNo;
+                    inv.ServiceRequestID = decodedInvoiceNo;
                     inv.IsArabic = true;
 
                     List<RequestDetails> reqDetails = PaymentGateway.getCustomRequestDetails(inv);

@@ -214,11 +214,11 @@ namespace SolsaRa.Modules.AccountManagment
             // Subtructing
             TimeSpan timeDiff = currentDateTime - epochDateTime;
 
-            string num1 = timeDiff.TotalSeconds.ToString();
-            if (num1.IndexOf('.') >= 0) num1 = num1.Substring(0, num1.IndexOf('.'));
+            string epochSeconds = timeDiff.TotalSeconds.ToString();
+            if (epochSeconds.IndexOf('.') >= 0) epochSeconds = epochSeconds.Substring(0, epochSeconds.IndexOf('.'));
 
             Random random = new Random(Guid.NewGuid().GetHashCode());
-            string strValue = (num1 + random.Next(100, 999).ToString()).Trim();
+            string strValue = (epochSeconds + random.Next(100, 999).ToString()).Trim();
 
             Logger.WriteLog("\nMethod : SetRandomNumber --> Generated order ID = " + strValue);
             return strValue;
